@@ -45,7 +45,7 @@ namespace OCRWebService
 
         private static Logger _logger = LogManager.GetCurrentClassLogger();
         private static readonly HttpClient logClient = new HttpClient();
-        private const string DefaultLoggerUri = "https://log.ocr.example/ocrLogApi";
+        private static readonly string DefaultLoggerUri = Environment.GetEnvironmentVariable("OCR_LOGGER_URI") ?? "https://log.ocr.example/ocrLogApi";
         private const string DefaultXApiKey = "YOUR_LOGGER_API_KEY";
         
         private static string GenerateToken(string id)
@@ -240,7 +240,6 @@ namespace OCRWebService
                 {
                     byte[] b = bytes; 
                     FileStream writer = new FileStream(fileName, FileMode.Create, System.IO.FileAccess.Write);
-                    writer.Write(b, 0, b.Length);
                     for (int i = 0; i < b.Length; i++)
                         writer.Write(b, i, 1);
                     writer.Close();

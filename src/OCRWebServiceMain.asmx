@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="OCRWebServiceMain.asmx.cs" Class="OCRWebService.OCRWebServiceMain" %>
