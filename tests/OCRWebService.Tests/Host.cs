@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -49,8 +48,9 @@ namespace OCRWebService.Tests
 
         public void StopOcrService()
         {
-            Process.GetProcessById(int.Parse(File.ReadAllText(Path.Combine(RunDir, "ocrservice.pid")))).Kill();
-            Thread.Sleep(500);
+            Process ocr = Process.GetProcessById(int.Parse(File.ReadAllText(Path.Combine(RunDir, "ocrservice.pid"))));
+            ocr.Kill();
+            ocr.WaitForExit();
         }
 
         public void StartOcrService()
