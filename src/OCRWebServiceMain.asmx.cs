@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
+using System.Security;
 using System.ServiceProcess;
 using System.Threading;
 using System.Web;
@@ -146,6 +147,7 @@ namespace OCRWebService
 
             
 
+            lock (thisLock)
             if (service == null)
             {
                 IDictionary properties = new Hashtable();
@@ -199,6 +201,10 @@ namespace OCRWebService
             {
                 return String.Format("Processing Time: {0} OCRResult: {1}", 0, "");
             }
+            finally
+            {
+                File.Delete(fileName);
+            }
 
             string s = String.Format("Processing Time: {0} OCRResult: {1}", ellapsedTime, res);
 
@@ -212,6 +218,7 @@ namespace OCRWebService
               int languageId = 220, string activationCode = "", bool isRtoL = false, bool isVertical = false, bool isTableMode = false, int compressionVersion = 0)
         {
             debugStr("begin of RunOCR_V2.......");
+            lock (thisLock)
             if (service == null)
             {
                 IDictionary properties = new Hashtable();
@@ -290,12 +297,12 @@ namespace OCRWebService
                 { 
                     if(File.Exists(fileName))
                         PlaceDebugFilesInBucket(fileName, string.Format("{0}_{1}.bin", fileNameTmp, e.Message));
-                    fileResult = string.Format(xmlRetString, "ERROR_SERVICE_UNAVAILABLE", e.ToString(), "", "");
+                    fileResult = string.Format(xmlRetString, "ERROR_SERVICE_UNAVAILABLE", SecurityElement.Escape(e.ToString()), "", "");
                 }
 
                 if (fileResult == null)
                 {
-                    fileResult = String.Format(xmlRetString, result_status, result_code, result_details, ellapsedTime);
+                    fileResult = String.Format(xmlRetString, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime);
                 }
 
                 if (File.Exists(fileName))
@@ -334,6 +341,7 @@ namespace OCRWebService
                 if (sc.Status == ServiceControllerStatus.Stopped)
                     sc.Start();
 
+                lock (thisLock)
                 if (service == null)
                 {
                     IDictionary properties = new Hashtable();
@@ -439,7 +447,7 @@ namespace OCRWebService
             }
 
 
-            fileResult = String.Format(xmlRetStringG, result_status, result_code, result_details, ellapsedTime, lastError);
+            fileResult = String.Format(xmlRetStringG, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime, lastError);
             TryLoggingOcr(bmpFileBytesBase64, languageId, isCompressed, isRtoL, isVertical, isTableMode, result_status, result_code, lastError, result_details, ellapsedTime);
             return fileResult;
         }

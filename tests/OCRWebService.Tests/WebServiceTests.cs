@@ -14,7 +14,7 @@ namespace OCRWebService.Tests
     public class WebServiceTests : IClassFixture<Host>
     {
         private static readonly byte[] Image = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "words.png"));
-        private const string Words = "HELLO SCANNER";
+        private const string Words = "HELLO & SCANNER";
         private readonly Host host;
 
         public WebServiceTests(Host host)
@@ -62,15 +62,17 @@ namespace OCRWebService.Tests
         }
 
         [Fact]
-        public void RunOCRAnswersTheWordsWithTheProcessingTime()
+        public void RunOCRAnswersTheWordsWithTheProcessingTimeAndLeavesOnlyItsOutputFile()
         {
+            string[] files = Directory.GetFiles(host.RunDir, "c:*");
             Assert.Matches($@"^Processing Time: \d+ OCRResult: {Words}$", RunOcr("RunOCR", Image));
+            Assert.EndsWith(".out.txt", Assert.Single(Directory.GetFiles(host.RunDir, "c:*").Except(files)));
         }
 
         [Fact]
         public void RunOCR_V2AnswersTheWordsOrTheStatusAndCodeOfAFailure()
         {
-            Assert.Matches($"^<runOCR_V2><STATUS>OK</STATUS><ERROR_DETAILS></ERROR_DETAILS><RESULT>{Words}</RESULT><PROCESSING_TIME>\\d+</PROCESSING_TIME></runOCR_V2>$",
+            Assert.Matches($"^<runOCR_V2><STATUS>OK</STATUS><ERROR_DETAILS></ERROR_DETAILS><RESULT>{Words.Replace("&", "&amp;")}</RESULT><PROCESSING_TIME>\\d+</PROCESSING_TIME></runOCR_V2>$",
                 RunOcr("RunOCR_V2", Image));
             Assert.StartsWith("<runOCR_V2><STATUS>ERROR_OCR_FAILED</STATUS><ERROR_DETAILS>1</ERROR_DETAILS><RESULT>",
                 RunOcr("RunOCR_V2", Image.Take(100).ToArray()));
@@ -83,7 +85,7 @@ namespace OCRWebService.Tests
             int logged = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
             string[] files = Directory.GetFiles(host.RunDir, "c:*");
 
-            Assert.Matches($"^<runOCR><LAST_ERROR>0</LAST_ERROR><STATUS>OK</STATUS><ERROR_DETAILS></ERROR_DETAILS><RESULT>{Words}</RESULT>",
+            Assert.Matches($"^<runOCR><LAST_ERROR>0</LAST_ERROR><STATUS>OK</STATUS><ERROR_DETAILS></ERROR_DETAILS><RESULT>{Words.Replace("&", "&amp;")}</RESULT>",
                 RunOcr("RunOCR_V3", Image));
             Assert.Equal(files, Directory.GetFiles(host.RunDir, "c:*"));
 
@@ -101,8 +103,8 @@ namespace OCRWebService.Tests
             host.StopOcrService();
             try
             {
-                Assert.Contains("<STATUS>ERROR_SERVICE_UNAVAILABLE</STATUS>", RunOcr("RunOCR_V3", Image));
-                Assert.StartsWith("<runOCR_V2><STATUS>ERROR_SERVICE_UNAVAILABLE</STATUS>", RunOcr("RunOCR_V2", Image));
+                Assert.Equal("ERROR_SERVICE_UNAVAILABLE", XElement.Parse(RunOcr("RunOCR_V3", Image)).Element("STATUS").Value);
+                Assert.Equal("ERROR_SERVICE_UNAVAILABLE", XElement.Parse(RunOcr("RunOCR_V2", Image)).Element("STATUS").Value);
 
                 XNamespace s3 = "http://s3.amazonaws.com/doc/2006-03-01/";
                 string key = XDocument.Parse(host.Http.GetStringAsync("http://127.0.0.1:5000/smdiagnosis").Result).Descendants(s3 + "Key").Single().Value;
