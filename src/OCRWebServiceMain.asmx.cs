@@ -175,11 +175,9 @@ namespace OCRWebService
             {
                 try
                 {
-                    byte[] b = bytes;
-
             FileStream writer = new FileStream(fileName, FileMode.Create, System.IO.FileAccess.Write);
-            for (int i = 0; i < b.Length; i++)
-                writer.Write(b, i, 1);
+            for (int i = 0; i < bytes.Length; i++)
+                writer.Write(bytes, i, 1);
             writer.Close();
                     bRetry = false;
                 }
@@ -188,7 +186,6 @@ namespace OCRWebService
                     Thread.Sleep(50);
                 }
             }
-            StringBuilder errorMessageBuilder = new StringBuilder(4024);
             string res = "";
             // take care of the counting time issues
             try
@@ -210,7 +207,7 @@ namespace OCRWebService
 
             System.IO.File.WriteAllText(fileName+".out.txt", s);
 
-            return String.Format("Processing Time: {0} OCRResult: {1}", ellapsedTime, res);
+            return s;
         }
 
         [WebMethod]
@@ -245,10 +242,9 @@ namespace OCRWebService
             {
                 try
                 {
-                    byte[] b = bytes; 
                     FileStream writer = new FileStream(fileName, FileMode.Create, System.IO.FileAccess.Write);
-                    for (int i = 0; i < b.Length; i++)
-                        writer.Write(b, i, 1);
+                    for (int i = 0; i < bytes.Length; i++)
+                        writer.Write(bytes, i, 1);
                     writer.Close();
 
                     bRetry = false;
@@ -261,9 +257,7 @@ namespace OCRWebService
 
             }
             bytes = null;
-            bytes = null;
 
-            StringBuilder errorMessageBuilder = new StringBuilder(4024);
             string res = "";
             // take care of the counting time issues
 
@@ -371,12 +365,10 @@ namespace OCRWebService
                     {
                         try
                         {
-                            byte[] b = bytes;
-
                             using (FileStream writer = new FileStream(fileName, FileMode.Create, System.IO.FileAccess.Write))
                             {
-                                for (int i = 0; i < b.Length; i++)
-                                    writer.Write(b, i, 1);
+                                for (int i = 0; i < bytes.Length; i++)
+                                    writer.Write(bytes, i, 1);
                             }
 
                             bRetry = false;
@@ -387,7 +379,6 @@ namespace OCRWebService
                         }
 
                     }
-                    bytes = null;
                     bytes = null;
                 }
 
