@@ -39,8 +39,8 @@ namespace OCRWebService
     {
         TokensHandler tokenshandler = new TokensHandler();
         string xmlGetTokenRetString = "<GetToken><STATUS>{0}</STATUS><RESULT>{1}</RESULT></GetToken>";
-        string xmlRetString = "<runOCR_V2><STATUS>{0}</STATUS><ERROR_DETAILS>{1}</ERROR_DETAILS><RESULT>{2}</RESULT><PROCESSING_TIME>{3}</PROCESSING_TIME></runOCR_V2>";
-        string xmlRetStringG = "<runOCR><LAST_ERROR>{4}</LAST_ERROR><STATUS>{0}</STATUS><ERROR_DETAILS>{1}</ERROR_DETAILS><RESULT>{2}</RESULT><PROCESSING_TIME>{3}</PROCESSING_TIME></runOCR>";
+        string xmlRetStringV2 = "<runOCR_V2><STATUS>{0}</STATUS><ERROR_DETAILS>{1}</ERROR_DETAILS><RESULT>{2}</RESULT><PROCESSING_TIME>{3}</PROCESSING_TIME></runOCR_V2>";
+        string xmlRetStringV3 = "<runOCR><LAST_ERROR>{4}</LAST_ERROR><STATUS>{0}</STATUS><ERROR_DETAILS>{1}</ERROR_DETAILS><RESULT>{2}</RESULT><PROCESSING_TIME>{3}</PROCESSING_TIME></runOCR>";
         private static AWSCredentials credentials = new StoredProfileAWSCredentials("development");
         private static AmazonDynamoDBClient client = new AmazonDynamoDBClient(credentials, RegionEndpoint.EUCentral1);
 
@@ -69,7 +69,7 @@ namespace OCRWebService
         private static OCRHandler service = null;
 
         private static object thisLock = new Object();
-        private static object thisLock1 = new Object();
+        private static object serviceCallLock = new Object();
         private void debugStr(string message)
         {
         }
@@ -291,12 +291,12 @@ namespace OCRWebService
                 { 
                     if(File.Exists(fileName))
                         PlaceDebugFilesInBucket(fileName, string.Format("{0}_{1}.bin", fileNameTmp, e.Message));
-                    fileResult = string.Format(xmlRetString, "ERROR_SERVICE_UNAVAILABLE", SecurityElement.Escape(e.ToString()), "", "");
+                    fileResult = string.Format(xmlRetStringV2, "ERROR_SERVICE_UNAVAILABLE", SecurityElement.Escape(e.ToString()), "", "");
                 }
 
                 if (fileResult == null)
                 {
-                    fileResult = String.Format(xmlRetString, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime);
+                    fileResult = String.Format(xmlRetStringV2, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime);
                 }
 
                 if (File.Exists(fileName))
@@ -384,7 +384,7 @@ namespace OCRWebService
 
                 string res = "";
                 // take care of the counting time issues
-                lock (thisLock1)
+                lock (serviceCallLock)
                 {
                     try
                     {
@@ -438,7 +438,7 @@ namespace OCRWebService
             }
 
 
-            fileResult = String.Format(xmlRetStringG, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime, lastError);
+            fileResult = String.Format(xmlRetStringV3, SecurityElement.Escape(result_status), SecurityElement.Escape(result_code), SecurityElement.Escape(result_details), ellapsedTime, lastError);
             TryLoggingOcr(bmpFileBytesBase64, languageId, isCompressed, isRtoL, isVertical, isTableMode, result_status, result_code, lastError, result_details, ellapsedTime);
             return fileResult;
         }
