@@ -489,7 +489,7 @@ namespace OCRWebService
         private string GetClientIp(HttpRequest request)
         {
             if (request.Headers["CF-CONNECTING-IP"] != null)
-                return request.Headers["CF-CONNECTING-IP"].ToString();
+                return request.Headers["CF-CONNECTING-IP"];
 
             if (request.ServerVariables["HTTP_X_FORWARDED_FOR"] != null)
             {
